@@ -1,0 +1,316 @@
+using Ralrolio.Core.Application.Dto;
+using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
+using Ralrolio.Core.Infraestructure.CrossCutting.Unity;
+using Ralrolio.Evolution.Application.Dto.Configuracion;
+using Ralrolio.Evolution.Application.Dto.Security;
+using Ralrolio.Evolution.Application.Helpers;
+using Ralrolio.Evolution.Application.Services.Interfaces;
+using Ralrolio.Evolution.Application.Services.Interfaces.Configuracion;
+using System;
+using System.Linq;
+using System.Reflection;
+using Ralrolio.Evolution.Application.Manager.Empresas;
+using System.Configuration;
+using System.Data.Common;
+using Microsoft.Practices.Unity;
+
+namespace Ralrolio.Evolution.WCF.Server
+{
+    /// <summary>
+    /// The basic Service implementation
+    /// </summary>
+    public class Service : IService, IRestService
+    {
+        InvokationResult IService.Invoke(Guid sessionToken, string fullTypeName, string methodName, byte[] parameters, string returnFullTypeName)
+        {
+            InvokationResult result = new InvokationResult();
+            try
+            {
+                ValidateSession(sessionToken, methodName);
+                
+                object[] args = (parameters != null && parameters.Length > 0) ? SerializationManager.Deserialize<object[]>(parameters) : null;
+                object rslt = null;
+                rslt = ExecuteMethod(fullTypeName, methodName, args, returnFullTypeName);
+                if (rslt != null)
+                    result.Result = SerializationManager.Serialize(rslt);
+
+                AuthenticationSessionToken(sessionToken, rslt, methodName);
+            }
+            catch (TargetInvocationException ex)
+            {
+                result.Exception = GetLastInnerException(ex);
+            }
+            catch (Exception ex)
+            {
+                result.Exception = ex;
+            }
+
+            return result;
+        }
+
+        private static void AuthenticationSessionToken(Guid sessionToken, object rslt, string methodName) {
+            // Si no hay token y el método es de autenticación de usuario, el resultado será un UserSessionDTo
+            // Por tanto, nos guardamos el token del usuario
+            if (sessionToken == Guid.Empty &&
+                    rslt != null &&
+                    rslt is RalrolioUserDto)
+                SessionsInformation.AddSession((rslt as RalrolioUserDto).SessionToken, rslt as RalrolioUserDto);
+            else if (sessionToken != Guid.Empty && methodName == "Logout")
+                SessionsInformation.RemoveSession(sessionToken);
+        }
+
+        private void ValidateSession(Guid sessionToken, string methodName)
+        {
+            if (sessionToken == Guid.Empty && 
+                (methodName == "AuthenticateUser" || 
+                 methodName == "WindowsAuthentication" ||
+                 methodName == "GetVersionService" ||
+                 methodName == "GetLicenciaProductoLaboral" ||
+                 methodName == "HasActivatedLicencia"))
+                return;
+
+            if (!SessionsInformation.IsValidSession(sessionToken))
+                throw new InvalidOperationException(Core.Infraestructure.Utils.ResourceProviders.ResourceProviderFactory.TranslateLabel("ErrorSesionServicioNoSesionUser"));
+        }
+
+        private object GetInstance(string fullTypeName)
+        {
+            return ContainerBootstrapper.Container.Resolve(Type.GetType(fullTypeName));
+        }
+
+        private object ExecuteMethod(string fullTypeName, string methodName, object[] parameters, string returnFullTypeName)
+        {
+            object instance = GetInstance(fullTypeName);
+            MethodInfo mi = GetMethod(methodName, parameters, instance);
+
+            if (mi.IsGenericMethodDefinition)
+            {
+
+                Type returnGenericType = Type.GetType(returnFullTypeName);
+                mi = mi.MakeGenericMethod(returnGenericType);
+            }
+            return mi.Invoke(instance, HandleParameters(mi.GetParameters(), parameters) ?? new object[] { });
+        }
+
+        private static MethodInfo GetMethod(string methodName, object[] parameters, object instance)
+        {
+            MethodInfo mi = null;
+
+            int numParameters = parameters != null ? parameters.Length : 0;
+            var methods = instance.GetType().GetMethods().Where(mi1 => mi1.Name == methodName && mi1.GetParameters().Length == numParameters);
+
+            if (methods.Count() == 1)
+                mi = methods.First();
+            else
+                foreach (MethodInfo method in methods)
+                {
+                    ParameterInfo[] pia = method.GetParameters();
+
+                    bool valid = true;
+                    int j = 0;
+                    while (valid && j < pia.Length)
+                    {
+                        if (parameters[j] == null ||
+                            pia[j].ParameterType != parameters[j].GetType() &&
+                            !pia[j].ParameterType.IsAssignableFrom(parameters[j].GetType()))
+                            valid = false;
+                        j++;
+                    }
+
+                    if (valid)
+                    {
+                        mi = method;
+                        break;
+                    }
+                }
+
+            if(mi == null)
+                foreach (MethodInfo method in methods)
+                {
+                    ParameterInfo[] pia = method.GetParameters();
+
+                    bool valid = true;
+                    int j = 0;
+                    while (valid && j < pia.Length)
+                    {
+                        if (parameters[j] == null ||
+                            pia[j].ParameterType != parameters[j].GetType() &&
+                            !pia[j].ParameterType.IsAssignableFrom(parameters[j].GetType()))
+                        {
+                            if (pia[j].ParameterType.IsEnum &&
+                                parameters[j] == null)
+                            {
+                                Type nullUnderlyingType = Nullable.GetUnderlyingType(pia[j].ParameterType);
+                                var esNullable = nullUnderlyingType != null;
+                                if (esNullable)
+                                    valid = true;
+                                else
+                                    valid = false;
+                            }
+                            else if (pia[j].ParameterType.IsEnum && parameters[j].GetType() == typeof(long))
+                            {
+
+                                Type nullUnderlyingType = Nullable.GetUnderlyingType(pia[j].ParameterType);
+                                var esNullable = nullUnderlyingType != null;
+                                if(!esNullable)
+                                    nullUnderlyingType = pia[j].ParameterType;
+                                var esFechaNull = parameters[j] != null || esNullable;
+                                if (esFechaNull)
+                                {
+                                    valid = true;
+                                }
+                                else
+                                    valid = false;
+                            }
+                            else if (
+                                       (
+                                            pia[j].ParameterType == typeof(int) ||
+                                            pia[j].ParameterType == typeof(long) ||
+                                            pia[j].ParameterType == typeof(int?) ||
+                                            pia[j].ParameterType == typeof(long?)
+                                        )
+                                         &&
+                                        (
+                                            parameters[j].GetType() == typeof(long) ||
+                                            parameters[j].GetType() == typeof(int) ||
+                                            parameters[j].GetType() == typeof(int?) ||
+                                            parameters[j].GetType() == typeof(long?)
+                                        )
+                                    )
+                            {
+                                valid = true;
+                            }
+                            else if (pia[j].ParameterType == typeof(decimal?) && parameters[j] == null)
+                            {
+                                valid = true;
+                            }
+                            else if (pia[j].ParameterType == typeof(DateTime) ||
+                                     pia[j].ParameterType == typeof(DateTime?) && parameters[j] == null)
+                            {
+                                valid = true;
+                            }
+                            else if (pia[j].ParameterType.IsGenericType && pia[j].ParameterType.GetGenericTypeDefinition() == typeof(Nullable<>) &&
+                                        pia[j].ParameterType.GetGenericArguments().FirstOrDefault().IsEnum)
+                            {
+                                valid = true;
+                            }
+                            else if (parameters[j] == null && pia[j].ParameterType.IsClass)
+                                valid = true;
+
+                            else
+                                valid = false;
+                        }
+                        j++;
+                    }
+
+                    if (valid)
+                    {
+                        mi = method;
+                        break;
+                    }
+                }
+            return mi;
+        }
+
+        private object[] HandleParameters(ParameterInfo[] parameterInfos, object[] parameters)
+        {
+            for (var i = 0; i < parameterInfos.Length; ++i)
+            {
+
+                if (parameters[i] != null && parameterInfos[i].ParameterType == parameters[i].GetType())
+                {
+                    //ok  Apto para todos;
+                }
+                else if ((parameterInfos[i].ParameterType == typeof(int) || 
+                            parameterInfos[i].ParameterType == typeof(int?) ||
+                            parameterInfos[i].ParameterType.IsEnum) && 
+                            parameters[i] != null && 
+                            parameters[i].GetType() == typeof(long))
+                {
+                    parameters[i] = int.Parse(parameters[i]?.ToString());
+                }
+                else if (parameterInfos[i].ParameterType == typeof(DateTime?) && parameters[i] != null)
+                {
+                    parameters[i] = DateTime.Parse(parameters[i]?.ToString());
+                }
+                else if (parameterInfos[i].ParameterType == typeof(decimal) || parameterInfos[i].ParameterType == typeof(decimal?) && parameters[i] != null)
+                {
+                    parameters[i] = decimal.Parse(parameters[i]?.ToString());
+                }
+                else if (parameterInfos[i].ParameterType == typeof(Type))
+                {
+                    parameters[i] = Type.GetType(parameters[i]?.ToString());
+                }
+                else if (parameters[i] != null && parameterInfos[i].ParameterType.IsGenericType && parameterInfos[i].ParameterType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
+                {
+                    Type nullUnderlyingType = parameterInfos[i].ParameterType;
+                    var esEnum = nullUnderlyingType == parameterInfos[i].GetType();
+                    if (esEnum)
+                    {
+                        nullUnderlyingType = Nullable.GetUnderlyingType(nullUnderlyingType);
+                        parameters[i] = Enum.ToObject(nullUnderlyingType, parameters[i]);
+                    }
+                    else
+                    {
+                        Type nullUnderlyingType1 = Nullable.GetUnderlyingType(parameterInfos[i].ParameterType);
+                        var esNullable = nullUnderlyingType1 != null;
+                        if (!esNullable)
+                            nullUnderlyingType1 = parameterInfos[i].ParameterType;
+                        var esFechaNull = parameters[i] != null || esNullable;
+                        if (esFechaNull)
+                        {
+                            var parsedValue = Enum.Parse(nullUnderlyingType1, parameters[i].ToString());
+                            parameters[i] = parsedValue;
+                        }
+                    }
+                }
+            }
+            return parameters;
+        }
+
+        private Exception GetLastInnerException(Exception ex)
+        {
+            while (ex.InnerException != null)
+            {
+                ex = ex.InnerException;
+            }
+            return ex;
+        }
+
+        public ServiceInfo GetInfo()
+        {
+            IRalrolioAuthenticationProvider provider = ContainerBootstrapper.Resolve<IRalrolioAuthenticationProvider>();
+            IPreferenciaService preferenciaService = ContainerBootstrapper.Resolve<IPreferenciaService>();
+            var result = new ServiceInfo();
+            
+            if(provider != null)
+                result.Version = provider.GetVersionService();
+
+            string connectionString = ConfigurationManager.ConnectionStrings["Ralrolio"]?.ConnectionString;
+            if (!string.IsNullOrEmpty(connectionString))
+            {
+                var connectionBuilder = new DbConnectionStringBuilder() {
+                    ConnectionString = connectionString
+                };
+
+                if (connectionBuilder.ContainsKey("Data Source"))
+                    result.Server = connectionBuilder["Data Source"]?.ToString();
+
+                if (connectionBuilder.ContainsKey("Initial Catalog"))
+                    result.Database = connectionBuilder["Initial Catalog"]?.ToString();
+            }
+
+            if(preferenciaService != null)
+            {
+                PreferenciaDto preferenciasComun = preferenciaService.GetPreferenciasComun();
+                if (preferenciasComun != null)
+                {
+                    result.ClienteRazonSocial = preferenciasComun.RazonSocialAsesoria;
+                    result.ClienteNifCif = preferenciasComun.NifAsesoria;
+                }
+            }
+
+            return result;
+        }
+    }
+}
