@@ -12,8 +12,7 @@ using Ralrolio.Evolution.Application.Helpers;
 using Ralrolio.Evolution.CrossCutting.Unity;
 using Ralrolio.Evolution.Domain.Entities.Authorization;
 using Ralrolio.Evolution.Laboral.Presentation.WPF.ContainerConfiguration;
-using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,7 +99,7 @@ namespace Ralrolio.Evolution.WCF.Server
                 IContainerConfiguration core = new RalrolioContainerConfiguration();
                 IContainerConfiguration laboral = new LaboralContainerConfiguration();
                 IList<IContainerConfiguration> moduleConfigurations = new List<IContainerConfiguration> { core, laboral };
-                moduleConfigurations.OrderBy(x => x.Order).ForEach(x => x.Configure(false));
+                moduleConfigurations.OrderBy(x => x.Order).ToList().ForEach(x => x.Configure(false));
             }
             catch (ReflectionTypeLoadException ex)
             {
@@ -113,7 +112,9 @@ namespace Ralrolio.Evolution.WCF.Server
         private static void LoadResourceProviders()
         {
 
-            var resourceProviders = AllClasses.FromLoadedAssemblies(false, false, false, true)
+            var resourceProviders = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); } })
+                .Where(x => x.IsClass && !x.IsAbstract)
                 .Where(x => typeof(IResourceProvider).IsAssignableFrom(x));
 
             foreach (var resourceProvider in resourceProviders)
@@ -122,7 +123,7 @@ namespace Ralrolio.Evolution.WCF.Server
                     typeof(IResourceProvider),
                     resourceProvider,
                     resourceProvider.Name,
-                    new Microsoft.Practices.Unity.ContainerControlledLifetimeManager());
+                    new Unity.Lifetime.ContainerControlledLifetimeManager());
             }
         }
 

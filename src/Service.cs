@@ -1,4 +1,3 @@
-using Ralrolio.Core.Application.Dto;
 using Ralrolio.Core.Infraestructure.CrossCutting.Logging;
 using Ralrolio.Core.Infraestructure.CrossCutting.Unity;
 using Ralrolio.Evolution.Application.Dto.Configuracion;
@@ -9,10 +8,9 @@ using Ralrolio.Evolution.Application.Services.Interfaces.Configuracion;
 using System;
 using System.Linq;
 using System.Reflection;
-using Ralrolio.Evolution.Application.Manager.Empresas;
 using System.Configuration;
 using System.Data.Common;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Ralrolio.Evolution.WCF.Server
 {

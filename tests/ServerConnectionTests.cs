@@ -1,0 +1,16 @@
+using Xunit;
+
+namespace Ralrolio.Evolution.WCF.Server.Tests
+{
+    public class ServerConnectionTests
+    {
+        [Fact]
+        public void PrepareDatabase_KeepsAnExistingDatabaseAndFailsOnAWrongPassword()
+        {
+            var settings = TestServer.Settings;
+
+            Assert.True(ServerConnection.PrepareDatabase(ServerConnection.GetConnectionStringMaster(settings.DataSource, "master", "sa", TestServer.AdminPassword), settings.InitialCatalog));
+            Assert.False(ServerConnection.PrepareDatabase(ServerConnection.GetConnectionStringMaster(settings.DataSource, "master", "sa", "wrong"), "Otra"));
+        }
+    }
+}
