@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="Ralrolio.Evolution.WCF.Server.Global" %>
