@@ -9,8 +9,8 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
         {
             var settings = TestServer.Settings;
 
-            Assert.True(ServerConnection.PrepareDatabase(ServerConnection.GetConnectionStringMaster(settings.DataSource, "master", "sa", TestServer.AdminPassword), settings.InitialCatalog));
-            Assert.False(ServerConnection.PrepareDatabase(ServerConnection.GetConnectionStringMaster(settings.DataSource, "master", "sa", "wrong"), "Otra"));
+            Assert.True(ServerConnection.PrepareDatabase(ServerConnection.GetConnectionStringMaster(settings.DataSource, "master", settings.UserID, settings.Password), settings.InitialCatalog));
+            Assert.False(ServerConnection.PrepareDatabase(ServerConnection.GetConnectionStringMaster(settings.DataSource, "master", settings.UserID, "wrong"), "Otra"));
         }
     }
 }

@@ -16,13 +16,11 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
     /// </summary>
     public static class TestServer
     {
-        public const string AdminPassword = "StandIn-Admin-1";
-
         public static readonly string ConnectionString = ConfigurationManager.ConnectionStrings["Ralrolio"].ConnectionString;
 
         static TestServer()
         {
-            new TdsServer("sa", AdminPassword).Start(int.Parse(Settings.DataSource.Split(',')[1]));
+            new TdsServer(Settings.UserID, Settings.Password).Start(int.Parse(Settings.DataSource.Split(',')[1]));
 
             typeof(Global).GetMethod("Application_Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Global(), new object[] { null, EventArgs.Empty });
         }

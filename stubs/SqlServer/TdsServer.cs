@@ -31,13 +31,10 @@ namespace SqlServerStandIn
             logins[adminLogin] = adminPassword;
         }
 
-        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
         public static void Main(string[] args)
         {
-            var server = new TdsServer(args[1], args[2]);
-            server.Start(int.Parse(args[0]));
-            Console.WriteLine("SQL Server stand-in listening on 127.0.0.1," + server.Port);
+            new TdsServer(args[1], args[2]).Start(int.Parse(args[0]));
+            Console.WriteLine("SQL Server stand-in listening on 127.0.0.1," + args[0]);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -74,7 +71,7 @@ namespace SqlServerStandIn
                         else if (type == 0x10)
                             open = Login(message, reply, ref database);
                         else if (type == 0x01)
-                            Execute(Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0)), new Dictionary<string, string>(), ref database, reply, 0xFD);
+                            Execute(Encoding.Unicode.GetString(message.Skip(BitConverter.ToInt32(message, 0)).ToArray()), new Dictionary<string, string>(), ref database, reply, 0xFD);
                         else if (type == 0x03)
                             Rpc(message, ref database, reply);
                         else
