@@ -63,6 +63,7 @@ namespace Ralrolio.Evolution.WCF.Server
             }
             catch (Exception ex)
             {
+                LoggerManager.GetLogger<ApplicationInitializer>().Error("PrepareDatabase", ex);
                 result = false;
             }
             return result;
@@ -73,8 +74,8 @@ namespace Ralrolio.Evolution.WCF.Server
 
             try {
                 Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                if (ConfigurationManager.ConnectionStrings.Count > 0 &&
-                    ConfigurationManager.ConnectionStrings[connectionStringName] != null)
+                if (config.ConnectionStrings.ConnectionStrings.Count > 0 &&
+                    config.ConnectionStrings.ConnectionStrings[connectionStringName] != null)
                 {
                     config.ConnectionStrings.ConnectionStrings[connectionStringName].ConnectionString = connectionString;
                     config.ConnectionStrings.ConnectionStrings[connectionStringName].ProviderName = "System.Data.SqlClient";

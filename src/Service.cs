@@ -73,13 +73,19 @@ namespace Ralrolio.Evolution.WCF.Server
 
         private object GetInstance(string fullTypeName)
         {
-            return ContainerBootstrapper.Container.Resolve(Type.GetType(fullTypeName));
+            // Solo se invocan los servicios registrados en el contenedor, nunca el propio contenedor
+            Type type = Type.GetType(fullTypeName);
+            if (type == null || type == typeof(IUnityContainer) || !ContainerBootstrapper.Container.IsRegistered(type))
+                throw new InvalidOperationException(Core.Infraestructure.Utils.ResourceProviders.ResourceProviderFactory.TranslateLabelWithColon("ErrorServicioNoRegistrado") + " " + fullTypeName);
+            return ContainerBootstrapper.Container.Resolve(type);
         }
 
         private object ExecuteMethod(string fullTypeName, string methodName, object[] parameters, string returnFullTypeName)
         {
             object instance = GetInstance(fullTypeName);
             MethodInfo mi = GetMethod(methodName, parameters, instance);
+            if (mi == null)
+                throw new InvalidOperationException(Core.Infraestructure.Utils.ResourceProviders.ResourceProviderFactory.TranslateLabelWithColon("ErrorServicioMetodoNoEncontrado") + " " + methodName);
 
             if (mi.IsGenericMethodDefinition)
             {
@@ -169,10 +175,11 @@ namespace Ralrolio.Evolution.WCF.Server
                                         )
                                          &&
                                         (
-                                            parameters[j].GetType() == typeof(long) ||
-                                            parameters[j].GetType() == typeof(int) ||
-                                            parameters[j].GetType() == typeof(int?) ||
-                                            parameters[j].GetType() == typeof(long?)
+                                            parameters[j] == null && Nullable.GetUnderlyingType(pia[j].ParameterType) != null ||
+                                            parameters[j]?.GetType() == typeof(long) ||
+                                            parameters[j]?.GetType() == typeof(int) ||
+                                            parameters[j]?.GetType() == typeof(int?) ||
+                                            parameters[j]?.GetType() == typeof(long?)
                                         )
                                     )
                             {
@@ -182,8 +189,8 @@ namespace Ralrolio.Evolution.WCF.Server
                             {
                                 valid = true;
                             }
-                            else if (pia[j].ParameterType == typeof(DateTime) ||
-                                     pia[j].ParameterType == typeof(DateTime?) && parameters[j] == null)
+                            else if ((pia[j].ParameterType == typeof(DateTime) ||
+                                     pia[j].ParameterType == typeof(DateTime?)) && parameters[j] == null)
                             {
                                 valid = true;
                             }
@@ -229,7 +236,7 @@ namespace Ralrolio.Evolution.WCF.Server
                 }
                 else if (parameterInfos[i].ParameterType == typeof(DateTime?) && parameters[i] != null)
                 {
-                    parameters[i] = DateTime.Parse(parameters[i]?.ToString());
+                    parameters[i] = Convert.ToDateTime(parameters[i]);
                 }
                 else if (parameterInfos[i].ParameterType == typeof(decimal) || parameterInfos[i].ParameterType == typeof(decimal?) && parameters[i] != null)
                 {
@@ -242,7 +249,7 @@ namespace Ralrolio.Evolution.WCF.Server
                 else if (parameters[i] != null && parameterInfos[i].ParameterType.IsGenericType && parameterInfos[i].ParameterType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                 {
                     Type nullUnderlyingType = parameterInfos[i].ParameterType;
-                    var esEnum = nullUnderlyingType == parameterInfos[i].GetType();
+                    var esEnum = Nullable.GetUnderlyingType(nullUnderlyingType).IsEnum;
                     if (esEnum)
                     {
                         nullUnderlyingType = Nullable.GetUnderlyingType(nullUnderlyingType);
@@ -255,7 +262,7 @@ namespace Ralrolio.Evolution.WCF.Server
                         if (!esNullable)
                             nullUnderlyingType1 = parameterInfos[i].ParameterType;
                         var esFechaNull = parameters[i] != null || esNullable;
-                        if (esFechaNull)
+                        if (esFechaNull && nullUnderlyingType1.IsEnum)
                         {
                             var parsedValue = Enum.Parse(nullUnderlyingType1, parameters[i].ToString());
                             parameters[i] = parsedValue;

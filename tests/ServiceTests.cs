@@ -1,4 +1,5 @@
 using Ralrolio.Core.Domain.Exceptions;
+using Ralrolio.Core.Infraestructure.CrossCutting.Unity;
 using Ralrolio.Core.Infraestructure.Utils.ResourceProviders;
 using Ralrolio.Evolution.Application.Dto.Configuracion;
 using Ralrolio.Evolution.Application.Dto.Security;
@@ -6,6 +7,7 @@ using Ralrolio.Evolution.Application.Helpers;
 using Ralrolio.Evolution.Application.Services.Interfaces;
 using Ralrolio.Evolution.Application.Services.Interfaces.Configuracion;
 using System;
+using Unity;
 using Xunit;
 
 namespace Ralrolio.Evolution.WCF.Server.Tests
@@ -20,6 +22,9 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
         public string Periodicity(Periodo periodo) => periodo.ToString();
         public decimal Twice(decimal amount) => amount * 2;
         public string Day(DateTime? date) => date?.ToString("yyyy-MM-dd");
+        public string Optional(long? number, bool? flag, double? ratio, Periodo? periodo) => number + " " + flag + " " + ratio * 2 + " " + periodo;
+        public string Count(int? number) => "count " + number;
+        public string Count(Periodo periodo) => periodo.ToString();
         public string TypeName(Type type) => type.Name;
         public string Generic<T>() => typeof(T).Name;
         public void Fail() => throw new InvalidOperationException("outer", new ArgumentException("innermost"));
@@ -33,6 +38,7 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
         public ServiceTests()
         {
             Assert.NotNull(TestServer.ConnectionString);
+            ContainerBootstrapper.Container.RegisterType<ConversionService>();
         }
 
         private static InvokationResult Invoke(Guid session, string type, string method, string returnType, params object[] args)
@@ -78,6 +84,10 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
             Assert.IsType<UnauthorizedException>(wrongPassword.Exception);
             Assert.Null(wrongPassword.Result);
 
+            var unregistered = Invoke(Login(), typeof(System.Text.StringBuilder).AssemblyQualifiedName, "Append", null, "x");
+            Assert.IsType<InvalidOperationException>(unregistered.Exception);
+            Assert.Null(unregistered.Result);
+
             var failing = Invoke(Login(), Conversion, "Fail", null);
             Assert.Equal("innermost", Assert.IsType<ArgumentException>(failing.Exception).Message);
         }
@@ -92,6 +102,8 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
             Assert.Equal("Anual", Result<string>(Invoke(session, Conversion, "Periodicity", null, Periodo.Anual)));
             Assert.Equal(25.5m, Result<decimal>(Invoke(session, Conversion, "Twice", null, 12.75m)));
             Assert.Equal("2026-03-31", Result<string>(Invoke(session, Conversion, "Day", null, new DateTime(2026, 3, 31))));
+            Assert.Equal("9000000000 True 3 Anual", Result<string>(Invoke(session, Conversion, "Optional", null, 9000000000L, true, 1.5, Periodo.Anual)));
+            Assert.Equal("count ", Result<string>(Invoke(session, Conversion, "Count", null, (object)null)));
             Assert.Equal("PreferenciaDto", Result<string>(Invoke(session, Conversion, "TypeName", null, typeof(PreferenciaDto).AssemblyQualifiedName)));
             Assert.Equal("RalrolioUserDto", Result<string>(Invoke(session, Conversion, "Generic", typeof(RalrolioUserDto).AssemblyQualifiedName)));
         }

@@ -3,6 +3,8 @@ using Ralrolio.Core.Infraestructure.Utils.ResourceProviders;
 using Ralrolio.Evolution.Application.Helpers;
 using System.Configuration;
 using System.Data.SqlClient;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -35,6 +37,13 @@ namespace Ralrolio.Evolution.WCF.Server.Tests
             {
                 Assert.True(ServerConnection.WriteConnectionString(written));
                 var saved = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings["Ralrolio"];
+                Assert.Equal(written, saved.ConnectionString);
+
+                // the program's running settings still name it, the file no longer holds it: it is added again
+                string file = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
+                File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "<add name=\"Ralrolio\"[^>]*/>", ""));
+                Assert.True(ServerConnection.WriteConnectionString(written));
+                saved = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings["Ralrolio"];
                 Assert.Equal(written, saved.ConnectionString);
             }
             finally
