@@ -27,8 +27,7 @@ namespace Ralrolio.Evolution.WCF.Server
                 ValidateSession(sessionToken, methodName);
                 
                 object[] args = (parameters != null && parameters.Length > 0) ? SerializationManager.Deserialize<object[]>(parameters) : null;
-                object rslt = null;
-                rslt = ExecuteMethod(fullTypeName, methodName, args, returnFullTypeName);
+                object rslt = ExecuteMethod(fullTypeName, methodName, args, returnFullTypeName);
                 if (rslt != null)
                     result.Result = SerializationManager.Serialize(rslt);
 
@@ -47,12 +46,11 @@ namespace Ralrolio.Evolution.WCF.Server
         }
 
         private static void AuthenticationSessionToken(Guid sessionToken, object rslt, string methodName) {
-            // Si no hay token y el método es de autenticación de usuario, el resultado será un UserSessionDTo
+            // Si no hay token y el método es de autenticación de usuario, el resultado será un RalrolioUserDto
             // Por tanto, nos guardamos el token del usuario
             if (sessionToken == Guid.Empty &&
-                    rslt != null &&
-                    rslt is RalrolioUserDto)
-                SessionsInformation.AddSession((rslt as RalrolioUserDto).SessionToken, rslt as RalrolioUserDto);
+                    rslt is RalrolioUserDto user)
+                SessionsInformation.AddSession(user.SessionToken, user);
             else if (sessionToken != Guid.Empty && methodName == "Logout")
                 SessionsInformation.RemoveSession(sessionToken);
         }
@@ -101,7 +99,7 @@ namespace Ralrolio.Evolution.WCF.Server
             MethodInfo mi = null;
 
             int numParameters = parameters != null ? parameters.Length : 0;
-            var methods = instance.GetType().GetMethods().Where(mi1 => mi1.Name == methodName && mi1.GetParameters().Length == numParameters);
+            var methods = instance.GetType().GetMethods().Where(candidate => candidate.Name == methodName && candidate.GetParameters().Length == numParameters);
 
             if (methods.Count() == 1)
                 mi = methods.First();
@@ -158,8 +156,8 @@ namespace Ralrolio.Evolution.WCF.Server
                                 var esNullable = nullUnderlyingType != null;
                                 if(!esNullable)
                                     nullUnderlyingType = pia[j].ParameterType;
-                                var esFechaNull = parameters[j] != null || esNullable;
-                                if (esFechaNull)
+                                var esValorValido = parameters[j] != null || esNullable;
+                                if (esValorValido)
                                 {
                                     valid = true;
                                 }
@@ -257,15 +255,14 @@ namespace Ralrolio.Evolution.WCF.Server
                     }
                     else
                     {
-                        Type nullUnderlyingType1 = Nullable.GetUnderlyingType(parameterInfos[i].ParameterType);
-                        var esNullable = nullUnderlyingType1 != null;
+                        Type underlyingType = Nullable.GetUnderlyingType(parameterInfos[i].ParameterType);
+                        var esNullable = underlyingType != null;
                         if (!esNullable)
-                            nullUnderlyingType1 = parameterInfos[i].ParameterType;
-                        var esFechaNull = parameters[i] != null || esNullable;
-                        if (esFechaNull && nullUnderlyingType1.IsEnum)
+                            underlyingType = parameterInfos[i].ParameterType;
+                        var esValorValido = parameters[i] != null || esNullable;
+                        if (esValorValido && underlyingType.IsEnum)
                         {
-                            var parsedValue = Enum.Parse(nullUnderlyingType1, parameters[i].ToString());
-                            parameters[i] = parsedValue;
+                            parameters[i] = Enum.Parse(underlyingType, parameters[i].ToString());
                         }
                     }
                 }
