@@ -14,9 +14,8 @@ namespace Ralrolio.Evolution.WCF.Server
 
         public static string GetConnectionStringMaster(string Servidor, string databaseName, string Usuario, string Contrasena = "")
         {
-            string connectionStringMaster = @"Data Source="+ Servidor +";Initial Catalog=" + databaseName+ ";Integrated Security=False;"+
-                                            "User ID="+Usuario+";Password="+Contrasena+";MultipleActiveResultSets=True";
-            return connectionStringMaster;
+            return @"Data Source="+ Servidor +";Initial Catalog=" + databaseName+ ";Integrated Security=False;"+
+                   "User ID="+Usuario+";Password="+Contrasena+";MultipleActiveResultSets=True";
         }
 
 
